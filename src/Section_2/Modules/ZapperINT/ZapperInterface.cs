@@ -430,7 +430,7 @@ namespace ZapperInterface
                 ContentType = "application/json",
                 Method = "DELETE",
                 LogType = SBase.Utils.LogType.Zapper,
-                URL = string.Format("https://api.zapper.com/business/api/v1/merchants/{0}/sites/{1}/invoices?externalReference={2}",
+                URL = string.Format(SdlCache.ActiveVenue.ZapperURL + "/business/api/v1/merchants/{0}/sites/{1}/invoices?externalReference={2}",
                     SdlCache.ActiveVenue.ZapperMerchantID, SdlCache.ActiveVenue.ZapperSiteID, pPayment.invoiceExternalReference)
             });
 
@@ -451,7 +451,7 @@ namespace ZapperInterface
                     Accept = "application/json",
                     Method = "GET",
                     LogType = SBase.Utils.LogType.Zapper,
-                    URL = string.Format("https://api.zapper.com/business/api/v1/merchants/{0}/sites/{1}/payments?externalReference={2}",
+                    URL = string.Format(SdlCache.ActiveVenue.ZapperURL + "/business/api/v1/merchants/{0}/sites/{1}/payments?externalReference={2}",
                     SdlCache.ActiveVenue.ZapperMerchantID, SdlCache.ActiveVenue.ZapperSiteID, reference),
                     ExtraHeaders = new List<SBase.WebRequests.ExtraHeader>() { 
                                 new SBase.WebRequests.ExtraHeader() 
