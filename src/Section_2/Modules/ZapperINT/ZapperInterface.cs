@@ -431,7 +431,8 @@ namespace ZapperInterface
                 Method = "DELETE",
                 LogType = SBase.Utils.LogType.Zapper,
                 URL = string.Format(SdlCache.ActiveVenue.ZapperURL + "/business/api/v1/merchants/{0}/sites/{1}/invoices?externalReference={2}",
-                    SdlCache.ActiveVenue.ZapperMerchantID, SdlCache.ActiveVenue.ZapperSiteID, pPayment.invoiceExternalReference)
+                    SdlCache.ActiveVenue.ZapperMerchantID, SdlCache.ActiveVenue.ZapperSiteID, pPayment.invoiceExternalReference),
+                ExtraHeaders = new List<SBase.WebRequests.ExtraHeader>() { new SBase.WebRequests.ExtraHeader() { Name = "x-api-key", Value = SdlCache.ActiveVenue.ZapperKey.ToString().Replace("-", "") } }
             });
 
             return false;
