@@ -42,22 +42,24 @@ namespace Zapper
                 //  /business/api/v1/merchants/{m}/sites/{s}/payments
                 string[] _Path = _Request.Url.AbsolutePath.Split('/');
                 bool _IsOurs = _Path.Length == 9 && _Path[5] == (string)_Data["merchantId"] && _Path[7] == (string)_Data["siteId"];
-                pContext.Response.StatusCode = !_IsOurs ? 404 : _Request.Headers["x-api-key"] == (string)_Data["apiKey"] ? 200 : 401;
-                if (pContext.Response.StatusCode == 200 && _Path[8] == "payments" && _Request.HttpMethod == "GET")
+                pContext.Response.StatusCode = 404;
+                if (_IsOurs && _Request.Headers["x-api-key"] != (string)_Data["apiKey"])
                 {
+                    pContext.Response.StatusCode = 401;
+                }
+                else if (_IsOurs && _Path[8] == "payments" && _Request.HttpMethod == "GET")
+                {
+                    pContext.Response.StatusCode = 200;
                     _Body = new JArray(_Data["payments"].Where(p => (string)p["invoiceExternalReference"] == _Reference)).ToString();
                 }
-                else if (pContext.Response.StatusCode == 200 && _Path[8] == "invoices" && _Request.HttpMethod == "DELETE")
+                else if (_IsOurs && _Path[8] == "invoices" && _Request.HttpMethod == "DELETE")
                 {
+                    pContext.Response.StatusCode = 200;
                     lock (DeletedInvoices)
                     {
                         DeletedInvoices.Add(_Reference);
                     }
                     Console.WriteLine("Deleted invoice " + _Reference);
-                }
-                else if (pContext.Response.StatusCode == 200)
-                {
-                    pContext.Response.StatusCode = 404;
                 }
             }
             catch (Exception _Ex)
