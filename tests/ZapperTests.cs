@@ -54,7 +54,7 @@ namespace Tests
 
     public class PollerTests
     {
-        //JOB 1 AND 6: THE START PROGRAM POLLS THE SITE AND ENDS ON ENTER
+        //THE START PROGRAM POLLS THE SITE AND ENDS ON ENTER
         [Fact]
         public void StartProgramBooksAPaymentAndStopsOnEnter()
         {
@@ -96,7 +96,6 @@ namespace Tests
             Printing.Printer.Folder = Directory.CreateTempSubdirectory().FullName;
         }
 
-        //JOB 2
         [Fact]
         public void SettlesAPaidTabAndSkipsUnpaidAndBookedPayments()
         {
@@ -130,7 +129,6 @@ namespace Tests
             Assert.Equal(1L, Pos.Sql(_Database, "SELECT COUNT(*) FROM SdTransactions WHERE ZapperID IS NOT NULL"));
         }
 
-        //JOB 3
         [Theory]
         [InlineData(1)]
         [InlineData(2)]
@@ -150,7 +148,6 @@ namespace Tests
             Assert.DoesNotContain("Wine", _Docket);
         }
 
-        //JOB 4
         [Fact]
         public void TheBalanceCountsOnlyTheTabsUncancelledRowsWithoutAccountOrReservation()
         {
@@ -159,7 +156,6 @@ namespace Tests
             Assert.Equal(100m, SuhZapperInterFace.GetTabBalanceFromDatabase(1));
         }
 
-        //JOB 5
         [Fact]
         public void ClosingATabMarksItAndItsUncancelledRows()
         {
@@ -171,7 +167,6 @@ namespace Tests
             Assert.Equal("7,7,7,", Pos.Sql(_Database, "SELECT group_concat(IFNULL(Originator_UserID, ''), ',') FROM SdTransactions WHERE PosTabID=1"));
         }
 
-        //JOB 7
         [Fact]
         public void ListsZappersCurrenciesWithTheirCodes()
         {
