@@ -103,7 +103,7 @@ namespace ZapperInterface
 
                         if (!SdlCache.ListIsNullOrEmpty(_ZapperReferences))
                         {   //LOOP ALL REFS
-                            foreach (var _Referece in _ZapperReferences)
+                            foreach (var _Reference in _ZapperReferences)
                             {
                                 _rSuhTransaction = null;
 
@@ -111,11 +111,11 @@ namespace ZapperInterface
                                 {
                                     string _ZapperReference = string.Empty;
 
-                                    switch (_Referece.ReferenceType)
+                                    switch (_Reference.ReferenceType)
                                     {
                                         case ReferenceType.POS:
 
-                                            _ZapperReference = SdhPosTab.GetName(_Referece.ID);
+                                            _ZapperReference = SdhPosTab.GetName(_Reference.ID);
 
                                             if (string.IsNullOrEmpty(_ZapperReference))
                                             {
@@ -126,7 +126,7 @@ namespace ZapperInterface
                                             break;
 
                                         default:
-                                            _ZapperReference = "RES_" + _Referece.ID;
+                                            _ZapperReference = "RES_" + _Reference.ID;
                                             break;
                                     }
 
@@ -146,8 +146,8 @@ namespace ZapperInterface
                                                 SdhPosTab _PosTab = new SdhPosTab();
                                                 SdhReservation _Reservation = new SdhReservation();
 
-                                                if ((_Referece.ReferenceType == ReferenceType.POS && _PosTab.Load(_Referece.ID))
-                                                || (_Referece.ReferenceType == ReferenceType.RES && _Reservation.Load(_Referece.ID)))
+                                                if ((_Reference.ReferenceType == ReferenceType.POS && _PosTab.Load(_Reference.ID))
+                                                || (_Reference.ReferenceType == ReferenceType.RES && _Reservation.Load(_Reference.ID)))
                                                 {
                                                     _rSuhTransaction = new SdhTransaction(Enums.TransactionTypes.DepositPayment);
                                                     _rSuhTransaction.PaymentTypeID = 22;
@@ -163,7 +163,7 @@ namespace ZapperInterface
                                                     _rSuhTransaction.DateEffective = _Payment.PaymentDate;
                                                     _rSuhTransaction.IsPOSPrinted = true;
 
-                                                    switch (_Referece.ReferenceType)
+                                                    switch (_Reference.ReferenceType)
                                                     {
                                                         case ReferenceType.POS:
                                                             _rSuhTransaction.PosTabID = _PosTab.PosTabID;
@@ -192,7 +192,7 @@ namespace ZapperInterface
                                                             {
                                                                 _rSuhTransaction.ContactID = _Reservation.ContactID;
                                                             }
-                                                            _rSuhTransaction.ReservationID = _Referece.ID;
+                                                            _rSuhTransaction.ReservationID = _Reference.ID;
                                                             break;
                                                     }
 
@@ -214,9 +214,9 @@ namespace ZapperInterface
                                                             }
                                                         }
 
-                                                        if (_Referece.ReferenceType == ReferenceType.POS)
+                                                        if (_Reference.ReferenceType == ReferenceType.POS)
                                                         {
-                                                            if ((Math.Truncate(GetTabBalanceFromDatabase(_Referece.ID) * 100) / 100) == 0 && CloseTable(ref _PosTab))
+                                                            if ((Math.Truncate(GetTabBalanceFromDatabase(_Reference.ID) * 100) / 100) == 0 && CloseTable(ref _PosTab))
                                                             {
                                                                 CloseBasket(_Payment);
                                                             }
@@ -318,13 +318,13 @@ namespace ZapperInterface
                     {
                         pTran.Tax1ID = _Taxes[i].mTaxID;
 
-                        bool pIsLongStay;
-                        string pTaxLabel = pTran.TaxLabel;
-                        pTran.Tax1 = SdlCache.CalculateTax(out pIsLongStay, pTran.Amount, _Taxes[i].mTaxID,
-                            pTran.ProductID, DateTime.Now.Date, ref pTaxLabel, pTran.Quantity, false, pTran.RateNameID);
-                        pTran.TaxLabel = pTaxLabel;
+                        bool _IsLongStay;
+                        string _TaxLabel = pTran.TaxLabel;
+                        pTran.Tax1 = SdlCache.CalculateTax(out _IsLongStay, pTran.Amount, _Taxes[i].mTaxID,
+                            pTran.ProductID, DateTime.Now.Date, ref _TaxLabel, pTran.Quantity, false, pTran.RateNameID);
+                        pTran.TaxLabel = _TaxLabel;
                         pTran.Tax1Perc = _Taxes[i].mPercentage;
-                        pTran.IsLongStay = pIsLongStay;
+                        pTran.IsLongStay = _IsLongStay;
                     }
                 }
             }
@@ -367,14 +367,14 @@ namespace ZapperInterface
             return _rZapperReferences;
         }
 
-        public static decimal GetTabBalanceFromDatabase(int pTag)
+        public static decimal GetTabBalanceFromDatabase(int pPosTabID)
         {
             decimal _SuhTabAmount = new decimal();
             try
             {
-                if (pTag > 0)
+                if (pPosTabID > 0)
                 {
-                    string _SQLTab = "SELECT SUM(Amount) FROM SdTransactions WHERE PosTabID=" + pTag + " AND Cancel_TransactionID IS NULL AND SdTransactions.ReservationID IS NULL AND SdTransactions.AccountID IS NULL";
+                    string _SQLTab = "SELECT SUM(Amount) FROM SdTransactions WHERE PosTabID=" + pPosTabID + " AND Cancel_TransactionID IS NULL AND SdTransactions.ReservationID IS NULL AND SdTransactions.AccountID IS NULL";
 
                     using (IDatabase _GetDBHTab = DatabaseHandler.GetDatabaseHandler())
                     {
