@@ -406,7 +406,7 @@ namespace ZapperInterface
             pPosTab.IsDeleted = pIsDeleted;
             pPosTab.HeldByUserID = -1;
 
-            if ((bool)((List<object>)pPosTab.Save())[0])
+            if ((bool)pPosTab.Save()[0])
             {
                 using (IDatabase _DBH = DatabaseHandler.GetDatabaseHandler())
                 {
@@ -422,7 +422,7 @@ namespace ZapperInterface
             return false;
         }
 
-        private static bool CloseBasket(SuhZapperInterFace.Payment pPayment)
+        private static bool CloseBasket(Payment pPayment)
         {
             SBase.WebRequests.DoWebRequest(new SBase.WebRequests.RequestStruct()
             {
